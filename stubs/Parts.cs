@@ -134,7 +134,7 @@ namespace UnityEngine
     {
         public static void SetCursor(Texture2D texture, Vector2 hotspot, CursorMode cursorMode)
         {
-            EngineHost.cursor = texture;
+            EngineHost.CursorTexture = texture;
         }
     }
 
