@@ -230,12 +230,13 @@ public class AudioManager : MonoBehaviour
     }
 
     /// <summary>
-    /// Linear ramp from 0 to rainTargetVolume. With 2.5 s and a target of 0.18, volume is about
-    /// 0.09 after 1.25 s. The last line sets the exact target.
+    /// Linear ramp from the current volume (0 on the first start) to rainTargetVolume. With 2.5 s
+    /// and a target of 0.18, volume is about 0.09 after 1.25 s. The last line sets the exact target.
     /// </summary>
     private IEnumerator FadeRainIn()
     {
         float elapsed = 0f;
+        float startVolume = rainSource != null ? rainSource.volume : 0f;
 
         while (elapsed < rainFadeInDuration)
         {
@@ -244,7 +245,7 @@ public class AudioManager : MonoBehaviour
 
             if (rainSource != null)
             {
-                rainSource.volume = Mathf.Lerp(0f, rainTargetVolume, t);
+                rainSource.volume = Mathf.Lerp(startVolume, rainTargetVolume, t);
             }
 
             yield return null;

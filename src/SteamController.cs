@@ -67,9 +67,9 @@ public class SteamController : MonoBehaviour
         {
             elapsed += Time.deltaTime;
             float t = elapsed / fadeDuration;
-            // Each frame lerps from the alpha already reached, so the drop slows off non-linearly.
-            // The final assignment still lands on zero.
-            c.a = Mathf.Lerp(steamRenderer.color.a, 0f, t);
+            // Lerps from the alpha cached in Start, so the steam thins evenly over fadeDuration.
+            // The final assignment lands on zero.
+            c.a = Mathf.Lerp(startColor.a, 0f, t);
             steamRenderer.color = c;
             yield return null;
         }
