@@ -98,7 +98,7 @@ public class PropsTests
     {
         Play.Started();
         EngineHost.Key(KeyCode.Escape);
-        Play.Heard("");
+        EngineHost.Played.Clear();
         Play.Click("Lamp");
         Play.Click("Coffee");
         Play.Click("Window");
@@ -182,7 +182,7 @@ public class PropsTests
     {
         Play.Started();
         MethodInfo[] sounds = typeof(AudioManager).GetMethods(BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly);
-        Play.Heard("");
+        EngineHost.Played.Clear();
 
         foreach (FieldInfo field in typeof(AudioManager).GetFields())
             if (field.FieldType == typeof(AudioClip)) field.SetValue(Audio, null);

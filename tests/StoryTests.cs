@@ -116,7 +116,7 @@ public class StoryTests
         Assert.False(Play.Get<AudioSource>("TypingSource").isPlaying);
 
         // 75 characters: 0.8 + 2.25 s of typing indicator, then 0.15 s.
-        Play.Heard("");
+        EngineHost.Played.Clear();
         Assert.InRange(Play.Until(() => !Play.Shown("TypingIndicator")), 3.02f, 3.09f);
         Assert.InRange(Play.Until(() => Play.Bubbles().Length == 3), 0.13f, 0.18f);
         Assert.True(Play.Heard("phoneBuzz 1"));
@@ -137,7 +137,7 @@ public class StoryTests
         Assert.False(Play.Shown("BoxTurn"));
 
         ToBoxTurn();
-        Play.Heard("");
+        EngineHost.Played.Clear();
         Play.Click("BoxIdle");
         Assert.True(Play.Heard("boxTurn 1"));
         Assert.True(Play.Shown("BoxTurn"));
@@ -162,7 +162,7 @@ public class StoryTests
     public void OpenedBoxRevealsAFigureOtherThanTheWantedOne()
     {
         ToBoxOpen();
-        Play.Heard("");
+        EngineHost.Played.Clear();
         Play.Click("BoxIdle");
         Assert.True(Play.Heard("boxOpen 1"));
         Assert.True(Play.Shown("BoxOpen"));
@@ -243,7 +243,7 @@ public class StoryTests
         Step("Choice1", StoryStage.MemoryChoice);
         Step("Choice1", StoryStage.WaitingForFigureClick);
 
-        Play.Heard("");
+        EngineHost.Played.Clear();
         Play.Click(Figure);
         Assert.True(Play.Heard("figurePackedSound 1"));
         Assert.False(Play.Shown(Figure));
@@ -260,7 +260,7 @@ public class StoryTests
 
         Play.Click("Choice1");
         Play.Until(() => Play.Bubbles().Length == 2);
-        Play.Heard("");
+        EngineHost.Played.Clear();
         Assert.InRange(Play.Until(() => Play.Shown("NewMessagePopup")), 1.38f, 1.45f);
         Assert.True(Play.Heard("phoneBuzz 1"));
         Assert.False(Play.Shown("ChatPanel"));
@@ -429,7 +429,7 @@ public class StoryTests
         ToBoxTurn();
         Play.Click("BoxIdle");
         Play.Click("Phone");
-        Play.Heard("");
+        EngineHost.Played.Clear();
         Play.Until(() => Game.currentStage == StoryStage.ColorChoice);
         Assert.False(Play.Heard("phonePing 1"));
         Assert.False(Play.Shown("PhoneNotification"));
