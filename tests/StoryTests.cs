@@ -7,6 +7,7 @@ public class StoryTests
 {
     static GameManager Game => GameManager.instance;
     static PhoneChatController Chat => Play.Get<PhoneChatController>("PhoneChat");
+    static readonly string[] DeskFigures = { "PinkFigure", "WhiteFigure", "GreenFigure", "BlueFigure", "OrangeFigure", "BlackFigure" };
     static string Figure => char.ToUpper(Game.obtainedFigure[0]) + Game.obtainedFigure.Substring(1) + "Figure";
 
     static void Step(string click, StoryStage stage)
@@ -31,14 +32,14 @@ public class StoryTests
         Step("Choice1", StoryStage.WaitingForBoxTurn);
     }
 
-    static void ToBoxOpen()
+    static void ToBoxOpen(string colorButton = "BlueButton")
     {
         ToBoxTurn();
         Play.Click("BoxIdle");
         Play.Wait(1.2f);
         Play.Click("Phone");
         Play.Until(() => Game.currentStage == StoryStage.ColorChoice);
-        Step("BlueButton", StoryStage.WaitingForBoxOpen);
+        Step(colorButton, StoryStage.WaitingForBoxOpen);
         Play.Wait(0.6f);
     }
 
@@ -185,7 +186,7 @@ public class StoryTests
 
         Play.Click("CloseButton");
         Assert.False(Play.Shown("RevealPanel"));
-        Assert.Equal(new[] { Figure }, new[] { "PinkFigure", "WhiteFigure", "GreenFigure", "BlueFigure", "OrangeFigure", "BlackFigure" }.Where(Play.Shown));
+        Assert.Equal(new[] { Figure }, DeskFigures.Where(Play.Shown));
         Assert.True(Play.Heard("figurePlacedSound 1"));
         Play.Click("BoxOpen");
         Assert.False(Play.Shown("RevealPanel"));
@@ -333,13 +334,7 @@ public class StoryTests
         Play.Wait(1f);
         Assert.Equal("", Game.wantedColor);
 
-        Play.Start();
-        ToBoxTurn();
-        Play.Click("BoxIdle");
-        Play.Wait(1.2f);
-        Play.Click("Phone");
-        Play.Until(() => Play.Shown("ColorChoicePanel"));
-        Step("GreenButton", StoryStage.WaitingForBoxOpen);
+        ToBoxOpen("GreenButton");
         Chat.ChooseColor("pink");
         Play.Wait(5f);
         Assert.Equal("green", Game.wantedColor);
@@ -417,7 +412,7 @@ public class StoryTests
 
         Game.obtainedFigure = "purple";
         reveal.CloseReveal();
-        Assert.DoesNotContain(new[] { "PinkFigure", "WhiteFigure", "GreenFigure", "BlueFigure", "OrangeFigure", "BlackFigure" }, Play.Shown);
+        Assert.DoesNotContain(DeskFigures, Play.Shown);
 
         reveal.ShowReward("");
         Assert.Equal("You unboxed a <color=#FF8FB1>Mystery</color> BunBun!", Play.Text("FigureName"));
