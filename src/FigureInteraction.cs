@@ -1,4 +1,5 @@
 using UnityEngine;
+using UnityEngine.EventSystems;
 
 /// <summary>
 /// Polls clicks itself, and responds only while the story allows giving the figure away.
@@ -15,6 +16,9 @@ public class FigureInteraction : MonoBehaviour
 
         if (Input.GetMouseButtonDown(0))
         {
+            // Clicks on UI such as the pause menu must not reach the figure underneath.
+            if (EventSystem.current != null && EventSystem.current.IsPointerOverGameObject()) return;
+
             Collider2D hit = Physics2D.OverlapPoint(Camera.main.ScreenToWorldPoint(Input.mousePosition));
             if (hit != null && hit.gameObject == gameObject)
             {

@@ -244,6 +244,12 @@ public class StoryTests
         Step("Choice1", StoryStage.MemoryChoice);
         Step("Choice1", StoryStage.WaitingForFigureClick);
 
+        // The pause menu in front of the figure takes the click.
+        EngineHost.Key(KeyCode.Escape);
+        Play.Click(Figure);
+        Assert.True(Play.Shown(Figure));
+        EngineHost.Key(KeyCode.Escape);
+
         EngineHost.Played.Clear();
         Play.Click(Figure);
         Assert.True(Play.Heard("figurePackedSound 1"));
