@@ -69,6 +69,8 @@ public class PhoneChatController : MonoBehaviour
     private string popupDisplayText = "";
     private bool popupPending = false;
     private bool busy = false;
+    // The choice panel still waiting for an answer, shown again when the phone is reopened.
+    private GameObject openChoicePanel;
 
     /// <summary>
     /// Everything starts hidden, and the phone sits in its closed state until the first
@@ -161,12 +163,15 @@ public class PhoneChatController : MonoBehaviour
         if (chatPanel != null)
             chatPanel.SetActive(true);
 
+        if (openChoicePanel != null)
+            openChoicePanel.SetActive(true);
+
         ContinueForCurrentStage();
     }
 
     /// <summary>
     /// Closing hides every panel and stops the typing sound. Coroutines keep running, so messages
-    /// can still be added while the phone is closed.
+    /// can still be added while the phone is closed, and open choices come back on reopening.
     /// </summary>
     public void HandlePhoneClosed()
     {
@@ -378,6 +383,7 @@ public class PhoneChatController : MonoBehaviour
 
         if (colorChoicePanel != null)
             colorChoicePanel.SetActive(true);
+        openChoicePanel = colorChoicePanel;
 
         busy = false;
     }
@@ -398,6 +404,7 @@ public class PhoneChatController : MonoBehaviour
 
         if (colorChoicePanel != null)
             colorChoicePanel.SetActive(false);
+        openChoicePanel = null;
 
         // Stored before the chat messages so that later trade messages and options can use it.
         GameManager.instance.wantedColor = color;
@@ -762,6 +769,7 @@ public class PhoneChatController : MonoBehaviour
     {
         if (choicesPanel != null)
             choicesPanel.SetActive(true);
+        openChoicePanel = choicesPanel;
 
         SetupChoiceButton(choiceButton1, c1.text, c1.action);
         SetupChoiceButton(choiceButton2, c2.text, c2.action);
@@ -795,6 +803,8 @@ public class PhoneChatController : MonoBehaviour
 
     void HideAllChoicePanels()
     {
+        openChoicePanel = null;
+
         if (choicesPanel != null)
             choicesPanel.SetActive(false);
 

@@ -100,6 +100,10 @@ public class StoryTests
         Assert.Equal("@itsmimi", Play.Text("Username"));
         Assert.Equal(new[] { "Hey, this is Mimi ~ the blonde from yesterday! Remember me?" }, Play.Bubbles());
         Assert.True(Play.Shown("Choice3"));
+        // Closed and opened again, the phone still offers the choices.
+        Play.Click("Lamp");
+        Play.Click("Phone");
+        Assert.True(Play.Shown("Choice3"));
 
         string line = "Yeah, of course! We chatted in the kitchen :) What's up?";
         Play.Click("Choice1");
@@ -148,6 +152,9 @@ public class StoryTests
         Play.Click("Phone");
         Play.Until(() => Play.Shown("ColorChoicePanel"));
         Assert.Equal("Did you check??", Play.Bubbles().Last());
+        Play.Click("Lamp");
+        Play.Click("Phone");
+        Assert.True(Play.Shown("ColorChoicePanel"));
 
         Step("BlueButton", StoryStage.WaitingForBoxOpen);
         Assert.Equal("I think I like blue the most!", Play.Bubbles()[^5]);
