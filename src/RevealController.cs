@@ -109,11 +109,11 @@ public class RevealController : MonoBehaviour
     }
 
     /// <summary>
-    /// Matching ignores case. An unrecognised colour falls back to the pink sprite.
+    /// Matching ignores case. An unrecognised or null colour falls back to the pink sprite.
     /// </summary>
     private Sprite GetSpriteForColor(string color)
     {
-        switch (color.ToLower())
+        switch (color?.ToLower())
         {
             case "pink": return pinkFigureSprite;
             case "white": return whiteFigureSprite;
@@ -137,8 +137,8 @@ public class RevealController : MonoBehaviour
 
     private void ActivateDeskFigure(string color)
     {
-        // An unrecognised colour activates nothing, so the desk stays empty.
-        switch (color.ToLower())
+        // An unrecognised or null colour activates nothing, so the desk stays empty.
+        switch (color?.ToLower())
         {
             case "pink":
                 if (pinkDeskFigure != null) pinkDeskFigure.SetActive(true);

@@ -429,6 +429,13 @@ public class StoryTests
 
         reveal.ShowReward("");
         Assert.Equal("You unboxed a <color=#FF8FB1>Mystery</color> BunBun!", Play.Text("FigureName"));
+
+        reveal.ShowReward(null);
+        Assert.Equal("You unboxed a <color=#FF8FB1>Mystery</color> BunBun!", Play.Text("FigureName"));
+        Assert.Equal("pinkFigureSprite", Play.Get<Image>("FigureImage").sprite.name);
+        Game.obtainedFigure = null;
+        reveal.CloseReveal();
+        Assert.DoesNotContain(DeskFigures, Play.Shown);
     }
 
     [Fact]
