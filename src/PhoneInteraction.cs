@@ -17,6 +17,8 @@ public class PhoneInteraction : MonoBehaviour
     [Header("State")]
     public bool canOpenPhone = false;
     private bool isPhoneOpen = false;
+    // The frame in which the sibling last set this script's state.
+    private int syncedFrame = -1;
 
     public bool IsPhoneOpen => isPhoneOpen;
 
@@ -28,6 +30,10 @@ public class PhoneInteraction : MonoBehaviour
             return;
 
         if (!canOpenPhone)
+            return;
+
+        // The sibling already acted on this frame's click, so it is not taken a second time.
+        if (Time.frameCount == syncedFrame)
             return;
 
         // Hit-tests the 2D collider under the cursor in world space through Camera.main.
@@ -63,13 +69,15 @@ public class PhoneInteraction : MonoBehaviour
 
     /// <summary>
     /// Copies the open flag and canOpenPhone onto the sibling so both scripts agree on which click
-    /// comes next. The sibling's visuals and sounds are not touched.
+    /// comes next, and the sibling skips the click that caused it. The sibling's visuals and sounds
+    /// are not touched.
     /// </summary>
     private void SyncOther(bool openState)
     {
         if (otherPhoneInteraction != null)
         {
             otherPhoneInteraction.isPhoneOpen = openState;
+            otherPhoneInteraction.syncedFrame = Time.frameCount;
             otherPhoneInteraction.canOpenPhone = canOpenPhone;
         }
     }

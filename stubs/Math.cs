@@ -70,5 +70,6 @@ namespace UnityEngine
         public static float timeScale { get; set; } = 1f;
         public static float deltaTime { get; internal set; }
         public static float unscaledDeltaTime { get; internal set; }
+        public static int frameCount => EngineHost.frameCount;
     }
 }

@@ -468,15 +468,16 @@ public class StoryTests
     public void SiblingPhoneGetsTheOpenStateAndCanOpenPhone()
     {
         Play.Started();
-        var sibling = new GameObject("OtherPhone");
-        sibling.SetActive(false);
-        var other = sibling.AddComponent<PhoneInteraction>();
+        // Active and sharing the close-up, its Update runs after the phone's.
+        var other = new GameObject("OtherPhone").AddComponent<PhoneInteraction>();
+        other.phoneOpenCloseup = Play.Get("PhoneCloseup");
         Play.Get<PhoneInteraction>("Phone").otherPhoneInteraction = other;
 
         Play.Wait(2.3f);
         Assert.True(other.canOpenPhone);
         Play.Click("Phone");
         Assert.True(other.IsPhoneOpen);
+        Assert.True(Play.Shown("PhoneCloseup"));
         Play.Click("Lamp");
         Assert.False(other.IsPhoneOpen);
     }
