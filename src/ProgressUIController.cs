@@ -100,9 +100,14 @@ public class ProgressUIController : MonoBehaviour
 
     public void ShowEndOfDay(string title = "End of Day 1", string subtitle = "To be continued...")
     {
-        // Stop a running sequence first, so two routines never type into the same labels at once.
+        // Stop a running sequence and its typing first, so two routines never type into the same
+        // labels at once and the typing sound does not run on through the new fade.
         if (endDayRoutine != null)
-            StopCoroutine(endDayRoutine);
+        {
+            StopAllCoroutines();
+            if (AudioManager.instance != null)
+                AudioManager.instance.StopTyping();
+        }
 
         endDayRoutine = StartCoroutine(ShowEndOfDayRoutine(title, subtitle));
     }
