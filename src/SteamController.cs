@@ -18,7 +18,7 @@ public class SteamController : MonoBehaviour
 
     private Color startColor;
     private Coroutine fadeRoutine;
-    private bool manualFadeStarted = false;
+    private bool fadeStarted = false;
 
     void Start()
     {
@@ -48,8 +48,8 @@ public class SteamController : MonoBehaviour
     public IEnumerator FadeOutNow()
     {
         // Only the first caller fades. The timer and a manual call never run two fades.
-        if (manualFadeStarted) yield break;
-        manualFadeStarted = true;
+        if (fadeStarted) yield break;
+        fadeStarted = true;
 
         if (fadeRoutine != null)
         {
