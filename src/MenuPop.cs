@@ -34,8 +34,8 @@ public class MenuPop : MonoBehaviour
         {
             elapsed += Time.unscaledDeltaTime;
             float p = Mathf.Clamp01(elapsed / firstPhase);
-            float ease = Mathf.Lerp(0f, overshootScale, p);  
-            t.localScale = Vector3.one * ease;
+            float scale = Mathf.Lerp(0f, overshootScale, p);  
+            t.localScale = Vector3.one * scale;
             yield return null;
         }
 
@@ -49,8 +49,8 @@ public class MenuPop : MonoBehaviour
         {
             elapsed += Time.unscaledDeltaTime;
             float p = Mathf.Clamp01(elapsed / secondPhase);
-            float ease = Mathf.Lerp(overshootScale, 1f, p);
-            t.localScale = Vector3.one * ease;
+            float scale = Mathf.Lerp(overshootScale, 1f, p);
+            t.localScale = Vector3.one * scale;
             yield return null;
         }
 
